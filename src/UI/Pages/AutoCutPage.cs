@@ -33,14 +33,14 @@ public sealed class AutoCutPage : System.Windows.Controls.UserControl
                         ("Frames", "Interval values are in frames."),
                     ],
                     selected: s.CutUnitSeconds ? 0 : 1,
-                    v => { s.CutUnitSeconds = v == 0; Refresh(); }, height: 60),
+                    v => { s.CutUnitSeconds = v == 0; Refresh(); }, minWidth: 60),
                 Ui.Segmented(
                     [
                         ("Fixed", "Every piece has the same length."),
                         ("Random", "Each piece gets a random length between Minimum and Maximum."),
                     ],
                     selected: s.CutRandom ? 1 : 0,
-                    v => { s.CutRandom = v == 1; Refresh(); }, height: 60),
+                    v => { s.CutRandom = v == 1; Refresh(); }, minWidth: 60),
                 _fixedRow, _minRow, _maxRow),
             Ui.Card("CUTS",
                 Ui.Row("Number of cuts", Ui.Number(s.CutCount, 1, 500, 1, 0, v => { s.CutCount = (int)v; Refresh(); }),

@@ -36,7 +36,7 @@ public sealed class JerkRemovePage : System.Windows.Controls.UserControl
         var segments = Ui.Segmented(
             presets.Select(p => (p.ToString(), $"{p} Frame Cut")).ToArray(),
             selected,
-            i => { s.TrimFrames = presets[i]; _frames.Value = s.TrimFrames; Refresh(); }, height: 46);
+            i => { s.TrimFrames = presets[i]; _frames.Value = s.TrimFrames; Refresh(); }, minWidth: 46);
 
         var panel = Ui.Stack(
             Ui.Card("FRAMES TO REMOVE" + (outOnly ? " (END OF CLIP)" : " (START + END)"),

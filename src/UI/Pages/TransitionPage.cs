@@ -38,7 +38,7 @@ public sealed class TransitionPage : System.Windows.Controls.UserControl
                     ],
                     idx,
                     i => { s.TransitionDuration = Durations[i]; },
-                    height: 40),
+                    minWidth: 40),
                 Ui.Muted("The transition type is the one marked as Default in the EDIUS Effect palette (right-click a transition › Set as Default).", top: 4)),
             Ui.Primary("", "Start Auto Transition",
                 "Applies transitions in EDIUS from the current timeline cursor. A confirmation is shown first.",
