@@ -1,4 +1,7 @@
+using System;
 using System.Windows;
+using System.Windows.Media;
+using System.Windows.Media.Animation;
 
 namespace FXAutoCutPro.UI;
 
@@ -7,6 +10,8 @@ public partial class SplashWindow : Window
     public SplashWindow()
     {
         InitializeComponent();
+        // Slides the bar across its 320-wide track until the splash closes.
+        BarShift.BeginAnimation(TranslateTransform.XProperty, new DoubleAnimation(-80, 320, TimeSpan.FromSeconds(1.2)) { RepeatBehavior = RepeatBehavior.Forever });
     }
 
     /// <summary>
