@@ -23,6 +23,7 @@ namespace FXAutoCutPro.Tests
             var dir = Path.Combine(Path.GetTempPath(), "fxautocut-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", dir);
+            AppDomain.CurrentDomain.ProcessExit += (_, _) => { try { Directory.Delete(dir, true); } catch (IOException) { } };
         }
 
         public static string RepoFile(string relative)
