@@ -103,7 +103,10 @@ namespace FXAutoCutPro.Infrastructure
             }
         }
 
-        private static bool IsDown(int virtualKey) { return (GetAsyncKeyState(virtualKey) & 0x8000) != 0; }
+        /// <summary>
+        /// True while the key is down (the high bit of GetAsyncKeyState).
+        /// </summary>
+        internal static bool IsDown(int virtualKey) { return (GetAsyncKeyState(virtualKey) & 0x8000) != 0; }
 
         private static Input Key(ushort virtualKey, uint flags)
         {

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Security.Cryptography;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
@@ -194,10 +193,7 @@ namespace FXAutoCutPro.Infrastructure
             try
             {
                 var payload = Convert.FromBase64String(signed.Payload);
-                using var rsa = RSA.Create();
-                rsa.FromXmlString(PublicKeys.Licence);
-                if (!rsa.VerifyData(payload, Convert.FromBase64String(signed.Signature), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1))
-                    return null;
+                if (!PublicKeys.Verifies(PublicKeys.Licence, payload, signed.Signature)) return null;
                 return JsonSerializer.Deserialize<LicenceData>(payload, PlatformClient.Json);
             }
             catch (Exception)

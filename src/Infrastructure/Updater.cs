@@ -49,7 +49,7 @@ namespace FXAutoCutPro.Infrastructure
         {
             var m = await PlatformClient.GetAsync<ReleaseManifest>("/updates/" + Uri.EscapeDataString(channel ?? "stable") + ".json");
             if (m == null) return null;
-            if (!SignatureValid(m))
+            if (!PublicKeys.Verifies(PublicKeys.Release, Encoding.UTF8.GetBytes(m.SignedText()), m.Signature))
             {
                 Logger.Info("Update manifest for '" + channel + "' rejected: its signature is not the release key's.");
                 return null;
@@ -149,19 +149,6 @@ namespace FXAutoCutPro.Infrastructure
                 if (File.Exists(DownloadFile)) File.Delete(DownloadFile);
             }
             catch (Exception ex) { Logger.Info("Update cleanup left files behind: " + ex.Message); }
-        }
-
-        private static bool SignatureValid(ReleaseManifest m)
-        {
-            try
-            {
-                using var rsa = RSA.Create();
-                rsa.FromXmlString(PublicKeys.Release);
-                return rsa.VerifyData(Encoding.UTF8.GetBytes(m.SignedText()), Convert.FromBase64String(m.Signature ?? ""),
-                    HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-            }
-            catch (FormatException) { return false; }
-            catch (CryptographicException) { return false; }
         }
     }
 }

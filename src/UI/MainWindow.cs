@@ -1,12 +1,12 @@
 using System;
 using System.ComponentModel;
-using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Shell;
 using System.Windows.Threading;
 using FXAutoCutPro.Core;
+using FXAutoCutPro.Infrastructure;
 using FXAutoCutPro.UI.Pages;
 using Button = System.Windows.Controls.Button;
 
@@ -36,9 +36,6 @@ namespace FXAutoCutPro.UI
         /// </summary>
         private readonly DispatcherTimer _stopKeys = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(30) };
         private string _runningTitle;
-
-        [DllImport("user32.dll")]
-        private static extern short GetAsyncKeyState(int virtualKey);
 
         public MainWindow(AppController app)
         {
@@ -113,7 +110,7 @@ namespace FXAutoCutPro.UI
 
             _stopKeys.Tick += (_, _) =>
             {
-                if (_app.Engine.IsBusy && (IsDown(VkEscape) || IsDown(VkPause))) _app.Engine.Stop();
+                if (_app.Engine.IsBusy && (InputSender.IsDown(VkEscape) || InputSender.IsDown(VkPause))) _app.Engine.Stop();
             };
             _app.StatusChanged += ShowStatus;
             _app.RunStarted += OnRunStarted;
@@ -221,7 +218,5 @@ namespace FXAutoCutPro.UI
             DockPanel.SetDock(e, dock);
             return e;
         }
-
-        private static bool IsDown(int virtualKey) { return (GetAsyncKeyState(virtualKey) & 0x8000) != 0; }
     }
 }
