@@ -36,6 +36,8 @@ namespace FXAutoCutPro.UI
         /// </summary>
         private readonly DispatcherTimer _stopKeys = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(30) };
         private string _runningTitle;
+        /// <summary>The key of the page on show, shown again with fresh settings after Settings closes.</summary>
+        private string _pageKey;
 
         public MainWindow(AppController app)
         {
@@ -149,6 +151,7 @@ namespace FXAutoCutPro.UI
                 case "export": view = CommandTilesPage.Export(); title = "Exporting"; break;
                 default: view = new HomePage(); title = "FX AutoCut Pro"; page = "home"; break;
             }
+            _pageKey = page;
             _page.Content = view;
             _title.Text = title;
             _back.Visibility = page == "home" ? Visibility.Collapsed : Visibility.Visible;
@@ -169,6 +172,7 @@ namespace FXAutoCutPro.UI
         {
             new SettingsWindow(_app) { Owner = this }.ShowDialog();
             Topmost = _app.Settings.AlwaysOnTop;
+            Navigate(_pageKey);
         }
 
         private void ShowStatus()
