@@ -112,14 +112,16 @@ public partial class App : Application
         if (Installer.RunningInstalled)
             Installer.Register(); // keep the uninstall entry pointed at the right version
 
-        // Both flags mean another copy launched this one and may still hold the mutex.
-        bool updated = Array.IndexOf(e.Args, "--updated") >= 0 || Array.IndexOf(e.Args, "--installed") >= 0;
+        // Both flags mean another copy launched this one and may still hold the mutex. Only
+        // --updated means a new version replaced an old one.
+        bool updated = Array.IndexOf(e.Args, "--updated") >= 0;
+        bool relaunched = updated || Array.IndexOf(e.Args, "--installed") >= 0;
 
         // ---- Normal launch ----
         _singleInstance = new Mutex(true, "FXAutoCutPro.SingleInstance.v0", out bool first);
         // Only a relaunch waits; any other second copy reports "already running" at once. A
         // 15-second timeout leaves first false.
-        if (!first && updated)
+        if (!first && relaunched)
         {
             // The previous version is shutting down after asking us to relaunch; it can take a
             // moment, so wait for its mutex instead of racing it.

@@ -22,7 +22,7 @@ namespace FXAutoCutPro.Core
         /// </summary>
         private int _busy;
         /// <summary>
-        /// Replaced at the start of each run; Stop cancels the most recent one.
+        /// Replaced at the start of each run, the previous one disposed; Stop cancels the most recent one.
         /// </summary>
         private CancellationTokenSource _cts;
 
@@ -71,6 +71,7 @@ namespace FXAutoCutPro.Core
 
             // Created before the worker starts so a Stop issued right after RunAsync returns still
             // cancels this run.
+            _cts?.Dispose();
             _cts = new CancellationTokenSource();
             var token = _cts.Token;
             return Task.Run(() =>

@@ -230,6 +230,9 @@ namespace FXAutoCutPro.UI
             reset.Click += (_, _) => { _app.Settings.Shortcuts.Clear(); Shortcuts(); ShowTab(1); };
             _shortcutRows.Children.Add(reset);
 
+            // The panel leaves the previous page's scroll container first; WPF gives an element
+            // only one parent.
+            if (_shortcutRows.Parent is ScrollViewer previous) previous.Content = null;
             return Ui.Scroll(_shortcutRows);
         }
 
