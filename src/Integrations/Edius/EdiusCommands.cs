@@ -1,4 +1,3 @@
-// File: Integrations/Edius/EdiusCommands.cs
 // EDIUS Shortcut Action registry.
 using System.Collections.Generic;
 

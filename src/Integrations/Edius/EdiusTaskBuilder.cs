@@ -1,4 +1,3 @@
-// File: Integrations/Edius/EdiusTaskBuilder.cs
 // Turns each tool page's values into a plan of EDIUS commands.
 using System;
 using System.Globalization;

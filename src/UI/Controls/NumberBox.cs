@@ -1,4 +1,3 @@
-// File: Controls/NumberBox.cs
 // Numeric entry: a text box for exact input + spinner arrows.
 // Value clamped to [Minimum, Maximum].
 using System;

@@ -1,4 +1,3 @@
-// File: Pages/UiHelpers.cs
 // Small factories so all pages share the same WPF idioms.
 using System;
 using System.Windows;
