@@ -39,9 +39,9 @@ public partial class App : Application
         int checkAt = Array.IndexOf(e.Args, "--check-update");
         if (checkAt >= 0)
         {
-            var c0 = new AppController { PersistSettings = false };
+            var headless = new AppController { PersistSettings = false };
             if (e.Args.Length > checkAt + 1)
-                c0.Settings.ServerUrl = e.Args[checkAt + 1];
+                headless.Settings.ServerUrl = e.Args[checkAt + 1];
             // Exit codes: 0 means a verified update was downloaded, 3 means none was found, and 1
             // means the check or download threw.
             int code;
