@@ -48,7 +48,7 @@ namespace FXAutoCutPro.UI
             header.Children.Add(new System.Windows.Controls.Image { Source = new BitmapImage(new Uri("pack://application:,,,/Assets/logo-64.png")), Width = 44, Height = 44 });
             StackPanel titles = new() { Margin = new Thickness(12, 0, 0, 0), VerticalAlignment = System.Windows.VerticalAlignment.Center };
             titles.Children.Add(new TextBlock { Text = "Install FX AutoCut Pro", FontSize = 18, FontWeight = FontWeights.Bold });
-            titles.Children.Add(new TextBlock { Text = "Version 0.2.3 · Cut Faster. Edit Smarter.", FontSize = 11, Foreground = Ui.Res<Brush>("TextMuted") });
+            titles.Children.Add(new TextBlock { Text = "Version " + App.Version + " · Cut Faster. Edit Smarter.", FontSize = 11, Foreground = Ui.Res<Brush>("TextMuted") });
             header.Children.Add(titles);
             root.Children.Add(header);
 
@@ -57,7 +57,7 @@ namespace FXAutoCutPro.UI
             string? current = Installer.InstalledVersion;
             string blurb = current == null
                 ? "Installs for your Windows user (no administrator rights needed), adds it to the Start menu, and keeps it up to date automatically."
-                : "V" + current + " is already installed. This replaces it with V0.2.3. Your settings and sign-in are kept.";
+                : "V" + current + " is already installed. This replaces it with V" + App.Version + ". Your settings and sign-in are kept.";
             root.Children.Add(new TextBlock { Text = blurb, TextWrapping = TextWrapping.Wrap, Foreground = Ui.Res<Brush>("TextMuted"), Margin = new Thickness(0, 18, 0, 6) });
             root.Children.Add(new TextBlock { Text = "Location: " + Installer.InstallDir, FontSize = 10.5, TextWrapping = TextWrapping.Wrap, Foreground = Ui.Res<Brush>("Secondary") });
 
